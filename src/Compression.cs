@@ -80,7 +80,7 @@ namespace Compression
                     var output = new MemoryStream();
                     var chunk = new byte[Math.Min(sz, 81920)];
                     var total = 0;
-                    var zip = new GZipStream(ms, CompressionMode.Decompress);
+                    using var zip = new GZipStream(ms, CompressionMode.Decompress);
                     int read;
                     while (total < sz && (read = zip.Read(chunk, 0, Math.Min(chunk.Length, sz - total))) > 0)
                     {
