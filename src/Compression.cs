@@ -107,7 +107,7 @@ namespace Compression
                         using (GZipStream zip = new GZipStream(inputStream, CompressionMode.Decompress))
                         {
                             int bytesRead = 0;
-                            while ((bytesRead = zip.Read(decompressed, 0, 512000)) > 0)
+                            while ((bytesRead = zip.Read(decompressed, 0, decompressed.Length)) > 0)
                             {
                                 outputStream.Write(decompressed, 0, bytesRead);
                             }
